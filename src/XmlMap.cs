@@ -143,21 +143,13 @@ namespace XmlMap.XmlMap
             Controls.Add(c);
             // The client-side map code reads the settings from these hidden fields by ID, so
             // renaming an ID breaks that lookup.
-            HiddenField hf, hf1, hf2, hf3, hf4, hf5, hf6;
-            hf = new HiddenField { ID = "hiddenWebPartProperties" };
-            Controls.Add(hf);            
-            hf1 = new HiddenField { ID = "hdnListName" };
-            Controls.Add(hf1);
-            hf2 = new HiddenField { ID = "hdnLables" };
-            Controls.Add(hf2);
-            hf3 = new HiddenField { ID = "hdnValues" };
-            Controls.Add(hf3);
-            hf4 = new HiddenField { ID = "hcnLocations" };
-            Controls.Add(hf4);
-            hf5 = new HiddenField { ID = "hdnColor" };
-            Controls.Add(hf5);
-            hf6 = new HiddenField { ID = "hdnFileEnum" };
-            Controls.Add(hf6);         
+            Controls.Add(new HiddenField { ID = "hiddenWebPartProperties" });
+            Controls.Add(new HiddenField { ID = "hdnListName" });
+            Controls.Add(new HiddenField { ID = "hdnLables" });
+            Controls.Add(new HiddenField { ID = "hdnValues" });
+            Controls.Add(new HiddenField { ID = "hcnLocations" });
+            Controls.Add(new HiddenField { ID = "hdnColor" });
+            Controls.Add(new HiddenField { ID = "hdnFileEnum" });
         }
 
         /// <summary>
