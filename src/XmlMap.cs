@@ -162,9 +162,7 @@ namespace XmlMap.XmlMap
             base.OnPreRender(e);
 
             // A null XMLUrl leaves the field's value empty.
-            var propValue = string.Empty;
-            propValue = this.XMLUrl;           
-            ((HiddenField)this.FindControl("hiddenWebPartProperties")).Value = propValue;            
+            ((HiddenField)this.FindControl("hiddenWebPartProperties")).Value = this.XMLUrl;
             ((HiddenField)this.FindControl("hdnListName")).Value = this.ListName;
             ((HiddenField)this.FindControl("hdnLables")).Value = this.LablesFiled;
             ((HiddenField)this.FindControl("hdnValues")).Value = this.ValueField;
